@@ -78,6 +78,22 @@ namespace UnityEngine
             public bool trigger;
         }
 
+        /// The project's layer collision matrix: pairs of layers whose colliders never touch.
+        private static readonly HashSet<int> ignoredLayerPairs = new HashSet<int>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            int pair = Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2);
+            if (ignore)
+            {
+                ignoredLayerPairs.Add(pair);
+            }
+            else
+            {
+                ignoredLayerPairs.Remove(pair);
+            }
+        }
+
         /// Transforms are read directly, so there is nothing to push.
         public static void SyncTransforms()
         {
@@ -119,6 +135,7 @@ namespace UnityEngine
         internal static void ResetWorld()
         {
             contacts.Clear();
+            ignoredLayerPairs.Clear();
         }
 
         /// Host side (Engine.Step, once per fixed step): move the bodies, then send the messages of
@@ -216,9 +233,15 @@ namespace UnityEngine
         }
 
         /// Colliders of one body never touch each other, nor body-less ones of one hierarchy (a
-        /// character's own parts), as static colliders never meet in Unity.
+        /// character's own parts), as static colliders never meet in Unity; nor layers the matrix ignores.
         private static bool CanTouch(Collider a, Collider b)
         {
+            int layerA = a.gameObject.layer;
+            int layerB = b.gameObject.layer;
+            if (ignoredLayerPairs.Contains(Math.Min(layerA, layerB) * 32 + Math.Max(layerA, layerB)))
+            {
+                return false;
+            }
             Rigidbody bodyA = a.attachedRigidbody;
             Rigidbody bodyB = b.attachedRigidbody;
             if (bodyA == null && bodyB == null)
