@@ -195,6 +195,8 @@ public sealed class DialogueRunner : MonoBehaviour
                 if (dialogueUI != null && dialogueUI.IsTyping)
                 {
                     dialogueUI.CompleteCurrentLine();
+                    // The press that completed the text must not also cut the delay that follows.
+                    yield return null;
                 }
                 else
                 {
