@@ -29,13 +29,8 @@ public class ConsequenceEncounterTests : TestWorld
         root.transform.position = position;
         GameObject visual = new GameObject("Visual");
         visual.transform.SetParent(root.transform, false);
-        List<(string, AnimatorControllerParameterType)> parameters = new List<(string, AnimatorControllerParameterType)>();
-        foreach (string trigger in triggers)
-        {
-            parameters.Add((trigger, AnimatorControllerParameterType.Trigger));
-        }
-
-        visual.AddComponent<Animator>().runtimeAnimatorController = Controller(parameters.ToArray());
+        visual.AddComponent<Animator>().runtimeAnimatorController =
+            Controller(triggers.Select(trigger => (trigger, AnimatorControllerParameterType.Trigger)).ToArray());
         root.AddComponent<CapsuleCollider>().radius = 0.5f;
         root.AddComponent<NavMeshAgent>();
         Engine.Set(root.AddComponent<HealthComponent>(), "faction", faction);
