@@ -147,11 +147,13 @@ public class EnemyHybridAI : EnemyAIBase
     }
 
     /// <summary>
-    /// The dead check is here rather than in TickAI so overrides of TickAI never run on a corpse.
+    /// The checks are here rather than in TickAI so overrides of TickAI never run on a corpse nor
+    /// act (a boss summon, say) while a running attack owns the body; the attack checks the target
+    /// itself.
     /// </summary>
     protected void Update()
     {
-        if (!isDead)
+        if (!isDead && attackRoutine == null)
         {
             TickAI();
         }
@@ -159,12 +161,6 @@ public class EnemyHybridAI : EnemyAIBase
 
     protected virtual void TickAI()
     {
-        // A running attack owns the body until it ends; it checks the target itself.
-        if (attackRoutine != null)
-        {
-            return;
-        }
-
         RefreshTarget();
         if (target == null)
         {
