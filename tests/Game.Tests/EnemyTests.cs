@@ -227,4 +227,26 @@ public class EnemyTests : EnemyWorld
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Sleep"));
         Assert.True(chest.transform.position.magnitude <= 0.5f);
     }
+
+    [Fact]
+    public void ChargedShotExplodesOnAWallHurtingOnceOtherSidesInItsRadiusOnly()
+    {
+        new GameObject("Wall").AddComponent<BoxCollider>().transform.position = new Vector3(0f, 1f, 3f);
+        PlayerHealth player = Hero(new Vector3(1.2f, 0f, 2.6f));
+        HealthComponent kin = Target(new Vector3(-1f, 1f, 2.7f), CombatFaction.Enemy).GetComponent<HealthComponent>();
+        GameObject ally = Target(new Vector3(0f, 1f, 4.3f), CombatFaction.Player);
+        GameObject limb = new GameObject("Limb");
+        limb.transform.SetParent(ally.transform, false);
+        limb.AddComponent<SphereCollider>().radius = 0.3f;
+        HealthComponent far = Target(new Vector3(6f, 1f, 3f), CombatFaction.Player).GetComponent<HealthComponent>();
+        ChargedEnemyProjectile shot = UnityEngine.Object.Instantiate(Projectile<ChargedEnemyProjectile>("Charged Bolt"), new Vector3(0f, 1f, 0f), Quaternion.identity);
+        shot.Initialize(new GameObject("Shooter").transform, CombatFaction.Enemy, Vector3.forward, 20, 10f);
+
+        Engine.Run(1f);
+        Assert.Equal(92, player.CurrentHealth);
+        Assert.Equal(50, kin.CurrentHealth);
+        Assert.Equal(42, ally.GetComponent<HealthComponent>().CurrentHealth);
+        Assert.Equal(50, far.CurrentHealth);
+        Assert.True(shot == null);
+    }
 }
