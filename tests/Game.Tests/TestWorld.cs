@@ -14,6 +14,8 @@ public abstract class TestWorld : IDisposable
     protected TestWorld()
     {
         Engine.Reset();
+        // The game's own static hand-off outlives scenes, so it would outlive a test too.
+        SceneTransitionData.Clear();
         Application.logMessageReceived += (message, stackTrace, type) => Logs.Add(type + ": " + message);
     }
 
