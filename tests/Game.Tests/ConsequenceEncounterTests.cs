@@ -46,7 +46,7 @@ public class ConsequenceEncounterTests : TestWorld
     }
 
     /// <summary>Holds W toward the aim point until the condition holds.</summary>
-    public static void WalkUntil(System.Func<bool> done)
+    internal static void WalkUntil(System.Func<bool> done)
     {
         Mouse.current.position.Set(new Vector2(960f, 1000f));
         Keyboard.current.wKey.Press();
@@ -55,7 +55,7 @@ public class ConsequenceEncounterTests : TestWorld
         Engine.Step();
     }
 
-    public static void Until(System.Func<bool> done)
+    internal static void Until(System.Func<bool> done)
     {
         for (int i = 0; i < 600 && !done(); i++)
         {

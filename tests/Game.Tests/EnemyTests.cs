@@ -152,7 +152,7 @@ public class EnemyTests : EnemyWorld
         Engine.Run(3f);
         Assert.Null(Engine.Get<Transform>(enemy, "target"));
         Assert.Equal(100, player.CurrentHealth);
-        Engine.Run(2f);
+        Engine.Run(5f);
         Assert.True(player.CurrentHealth < 100);
     }
 

@@ -16,6 +16,8 @@ public abstract class TestWorld : IDisposable
         Engine.Reset();
         // The game's own static hand-off outlives scenes, so it would outlive a test too.
         SceneTransitionData.Clear();
+        // Patrols and spawn rings roll dice: one seed keeps a failure repeatable.
+        UnityEngine.Random.InitState(1);
         Application.logMessageReceived += (message, stackTrace, type) => Logs.Add(type + ": " + message);
     }
 
