@@ -43,8 +43,6 @@ namespace UnityEngine
             this.stateName = stateName;
         }
 
-        public int shortNameHash => Animator.StringToHash(stateName ?? string.Empty);
-
         /// Takes the state's name or its "Layer.State" path, as Unity does.
         public bool IsName(string name)
         {

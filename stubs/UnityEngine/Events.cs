@@ -26,11 +26,6 @@ namespace UnityEngine.Events
             listeners?.RemoveAll(call => call.Equals(listener));
         }
 
-        public void RemoveAllListeners()
-        {
-            listeners?.Clear();
-        }
-
         /// A copy, so listeners added or removed during Invoke take effect from the next Invoke.
         protected Delegate[] Snapshot()
         {

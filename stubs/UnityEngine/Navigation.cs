@@ -26,7 +26,6 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
-        public float angularSpeed = 120f;
         public float acceleration = 8f;
         public float stoppingDistance;
         public bool updateRotation = true;
@@ -43,7 +42,6 @@ namespace UnityEngine.AI
         public bool hasPath => pathSet;
 
         /// Paths are straight lines, found at once.
-        public bool pathPending => false;
 
         public bool isOnNavMesh => isActiveAndEnabled;
 

@@ -307,11 +307,6 @@ namespace UnityEngine
             set => transform.rotation = value;
         }
 
-        public void MovePosition(Vector3 position)
-        {
-            transform.position = position;
-        }
-
         public void MoveRotation(Quaternion rotation)
         {
             transform.rotation = rotation;

@@ -70,7 +70,6 @@ namespace UnityEngine.UI
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public int fillOrigin { get; set; }
-        public bool preserveAspect { get; set; }
 
         public float fillAmount
         {
