@@ -109,6 +109,12 @@ public class EnemyHybridAI : EnemyAIBase
         {
             health.OnDamaged += HandleDamaged;
             health.OnDeath += HandleDeath;
+
+            // A death while switched off (a summon killed as it rises) sent no event to this AI.
+            if (health.IsDead && !isDead)
+            {
+                HandleDeath(default);
+            }
         }
 
         if (animationRelay != null)

@@ -76,6 +76,7 @@ public sealed class SummonedEnemyRuntime : MonoBehaviour
     /// </summary>
     public void StopSummon()
     {
+        StopAllCoroutines();
         SetInteractiveState(false);
     }
 

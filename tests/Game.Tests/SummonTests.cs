@@ -75,4 +75,32 @@ public class SummonTests : EnemyWorld
         Assert.Equal(new[] { dead }, Summons());
         Assert.False(summoner.RequestProfile("default"));
     }
+
+    [Fact]
+    public void SummonsKilledOrStoppedWhileTheyAppearStayOutOfTheFight()
+    {
+        PlayerHealth player = Hero(new Vector3(0f, 0f, 3f));
+        EnemyHybridAI skeleton = Enemy<EnemyHybridAI>(Vector3.zero, prefab: true);
+        EnemySummoner summoner = Summoner(Profile("default", skeleton.gameObject, 1, EnemySpawnStyle.SkeletonRise));
+        Engine.Set(summoner, "destroySummonsOnClear", false);
+
+        Assert.True(summoner.RequestProfile("default"));
+        Engine.Run(0.3f);
+        SummonedEnemyRuntime killed = Summons()[0];
+        Vector3 fallenAt = killed.transform.position;
+        killed.GetComponent<HealthComponent>().TakeDamage(100);
+        Engine.Run(1.5f);
+        Assert.Equal(fallenAt, killed.transform.position);
+        Assert.Null(Engine.Get<Transform>(killed.GetComponent<EnemyHybridAI>(), "target"));
+        Assert.Equal(player.MaxHealth, player.CurrentHealth);
+
+        Assert.True(summoner.RequestProfile("default"));
+        Engine.Run(0.3f);
+        SummonedEnemyRuntime stopped = System.Array.Find(Summons(), summon => summon != killed);
+        summoner.ClearAllSummons();
+        Engine.Run(1.5f);
+        Assert.False(stopped.GetComponent<EnemyHybridAI>().enabled);
+        Assert.False(stopped.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled);
+        Assert.False(stopped.GetComponent<Collider>().enabled);
+    }
 }
