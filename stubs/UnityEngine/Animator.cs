@@ -17,9 +17,6 @@ namespace UnityEngine
         public string name { get; set; }
         public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
     }
 
     public class RuntimeAnimatorController : Object
@@ -93,16 +90,12 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => Set(null, id, AnimatorControllerParameterType.Bool, value ? 1 : 0);
         public void SetFloat(string name, float value) => Set(name, StringToHash(name), AnimatorControllerParameterType.Float, value);
         public void SetFloat(int id, float value) => Set(null, id, AnimatorControllerParameterType.Float, value);
-        public void SetInteger(string name, int value) => Set(name, StringToHash(name), AnimatorControllerParameterType.Int, value);
-        public void SetInteger(int id, int value) => Set(null, id, AnimatorControllerParameterType.Int, value);
 
         /// A trigger reads true until it is reset: there are no transitions here to consume it.
         public bool GetBool(string name) => Get(name, StringToHash(name), AnimatorControllerParameterType.Bool) != 0;
         public bool GetBool(int id) => Get(null, id, AnimatorControllerParameterType.Bool) != 0;
         public float GetFloat(string name) => (float)Get(name, StringToHash(name), AnimatorControllerParameterType.Float);
         public float GetFloat(int id) => (float)Get(null, id, AnimatorControllerParameterType.Float);
-        public int GetInteger(string name) => (int)Get(name, StringToHash(name), AnimatorControllerParameterType.Int);
-        public int GetInteger(int id) => (int)Get(null, id, AnimatorControllerParameterType.Int);
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
@@ -132,9 +125,7 @@ namespace UnityEngine
 
             foreach (AnimatorControllerParameter parameter in controller.parameters)
             {
-                values[parameter.nameHash] = parameter.type == AnimatorControllerParameterType.Float ? parameter.defaultFloat
-                    : parameter.type == AnimatorControllerParameterType.Int ? parameter.defaultInt
-                    : parameter.defaultBool ? 1 : 0;
+                values[parameter.nameHash] = 0;
             }
         }
 

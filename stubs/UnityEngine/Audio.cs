@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
-        public bool isPlaying => playing;
 
         public void Play()
         {
@@ -31,7 +30,7 @@ namespace UnityEngine
             playing = false;
         }
 
-        /// Fire and forget: a one-shot does not touch clip or isPlaying here.
+        /// Fire and forget: a one-shot does not touch clip or playing here.
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
             if (clip == null)

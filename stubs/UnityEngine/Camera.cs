@@ -85,9 +85,6 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
-        public Vector3 normal => m_Normal;
-        public float distance => m_Distance;
-
         /// False when the ray runs along the plane or away from it; enter is then 0 or negative.
         public bool Raycast(Ray ray, out float enter)
         {

@@ -21,12 +21,7 @@ namespace UnityEngine.Events
             (listeners ??= new List<Delegate>()).Add(listener);
         }
 
-        protected void Remove(Delegate listener)
-        {
-            listeners?.RemoveAll(call => call.Equals(listener));
-        }
-
-        /// A copy, so listeners added or removed during Invoke take effect from the next Invoke.
+        /// A copy, so listeners added during Invoke take effect from the next Invoke.
         protected Delegate[] Snapshot()
         {
             return listeners == null ? Array.Empty<Delegate>() : listeners.ToArray();
@@ -39,11 +34,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            Remove(call);
         }
 
         public void Invoke()
@@ -61,11 +51,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            Remove(call);
         }
 
         public void Invoke(T0 arg0)

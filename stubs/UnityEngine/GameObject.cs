@@ -119,12 +119,10 @@ namespace UnityEngine
 
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                Type needed = require.m_Type0;
+                if (needed != null && !needed.IsAbstract && Find(needed) == null)
                 {
-                    if (needed != null && !needed.IsAbstract && Find(needed) == null)
-                    {
-                        AddComponent(needed);
-                    }
+                    AddComponent(needed);
                 }
             }
 

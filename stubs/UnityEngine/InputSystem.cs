@@ -30,11 +30,9 @@ namespace UnityEngine.InputSystem
     {
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame { get; private set; }
-        public bool wasReleasedThisFrame { get; private set; }
 
         private bool pendingDown;
         private bool pendingPress;
-        private bool pendingRelease;
 
         /// Host-only: the button goes down; seen from the next frame on.
         public void Press()
@@ -49,33 +47,26 @@ namespace UnityEngine.InputSystem
         /// Host-only: the button comes up; seen from the next frame on.
         public void Release()
         {
-            if (pendingDown)
-            {
-                pendingDown = false;
-                pendingRelease = true;
-            }
+            pendingDown = false;
         }
 
-        /// A press and release between two frames gives both flags in the same frame, as in Unity.
+        /// A press and release between two frames still counts as pressed that frame, as in Unity.
         internal override void BeginFrame()
         {
             isPressed = pendingDown;
             wasPressedThisFrame = pendingPress;
-            wasReleasedThisFrame = pendingRelease;
             pendingPress = false;
-            pendingRelease = false;
         }
 
         internal override void EndFrame()
         {
             wasPressedThisFrame = false;
-            wasReleasedThisFrame = false;
         }
 
         internal override void ResetState()
         {
-            isPressed = wasPressedThisFrame = wasReleasedThisFrame = false;
-            pendingDown = pendingPress = pendingRelease = false;
+            isPressed = wasPressedThisFrame = false;
+            pendingDown = pendingPress = false;
         }
     }
 

@@ -6,9 +6,6 @@ namespace UnityEngine.AI
     public struct NavMeshHit
     {
         public Vector3 position;
-        public Vector3 normal;
-        public float distance;
-        public bool hit;
     }
 
     public static class NavMesh
@@ -18,7 +15,7 @@ namespace UnityEngine.AI
         /// All ground is walkable, so the nearest point is the point itself.
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, hit = true };
+            hit = new NavMeshHit { position = sourcePosition };
             return true;
         }
     }
@@ -26,7 +23,6 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
-        public float acceleration = 8f;
         public float stoppingDistance;
         public bool updateRotation = true;
 
@@ -36,24 +32,7 @@ namespace UnityEngine.AI
         [field: NonSerialized]
         public bool isStopped { get; set; }
 
-        [field: NonSerialized]
-        public Vector3 velocity { get; set; }
-
-        public bool hasPath => pathSet;
-
-        /// Paths are straight lines, found at once.
-
         public bool isOnNavMesh => isActiveAndEnabled;
-
-        /// Where it is going; its own position when it has no path.
-        public Vector3 destination
-        {
-            get => pathSet ? target : transform.position;
-            set => SetDestination(value);
-        }
-
-        /// Distance left on the ground plane; 0 without a path.
-        public float remainingDistance => pathSet ? Flat(target - transform.position).magnitude : 0f;
 
         public bool SetDestination(Vector3 target)
         {
@@ -65,7 +44,6 @@ namespace UnityEngine.AI
         public void ResetPath()
         {
             pathSet = false;
-            velocity = Vector3.zero;
         }
 
         /// Jumps there and drops the path, as Unity's Warp does.
@@ -93,7 +71,6 @@ namespace UnityEngine.AI
         {
             if (!pathSet || isStopped || dt <= 0f)
             {
-                velocity = Vector3.zero;
                 return;
             }
             Vector3 position = transform.position;
@@ -102,12 +79,10 @@ namespace UnityEngine.AI
             float travel = Math.Min(speed * dt, distance - stoppingDistance);
             if (travel <= 1e-5f)
             {
-                velocity = Vector3.zero;
                 return;
             }
             Vector3 direction = toTarget / distance;
             transform.position = position + direction * travel;
-            velocity = direction * (travel / dt);
             if (updateRotation)
             {
                 transform.rotation = Quaternion.LookRotation(direction, Vector3.up);

@@ -388,7 +388,6 @@ namespace UnityEngine
     public class CapsuleCollider : Collider
     {
         public float radius = 0.5f;
-        public float height = 2f;
         public Vector3 center;
 
         internal override Vector3 LocalCenter => center;
@@ -407,9 +406,6 @@ namespace UnityEngine
     public struct ContactPoint
     {
         public Vector3 point;
-        public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     /// What OnCollisionEnter receives: the other collider and the one contact at the midpoint.
@@ -420,8 +416,7 @@ namespace UnityEngine
         internal Collision(Collider self, Collider other, Vector3 point)
         {
             collider = other;
-            Vector3 normal = (self.WorldCenter - other.WorldCenter).normalized;
-            contact = new ContactPoint { point = point, normal = normal, thisCollider = self, otherCollider = other };
+            contact = new ContactPoint { point = point };
         }
 
         public Collider collider { get; }
@@ -429,7 +424,6 @@ namespace UnityEngine
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
         public Transform transform => rigidbody != null ? rigidbody.transform : collider.transform;
         public int contactCount => 1;
-        public ContactPoint[] contacts => new[] { contact };
 
         public ContactPoint GetContact(int index)
         {
