@@ -197,10 +197,7 @@ public class ArrowProjectile : MonoBehaviour
                 damageable.TakeDamage(damage);
             }
 
-            if (healthComponent == null || healthComponent.Faction != CombatFaction.Enemy)
-            {
-                ApplyKnockback(hitCollider.attachedRigidbody);
-            }
+            ApplyKnockback(hitCollider.attachedRigidbody);
         }
 
         // Every living target passed through uses one pierce; with pierceCount 2 the third living

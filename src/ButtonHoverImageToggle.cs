@@ -26,7 +26,7 @@ public class ButtonHoverImageToggle : MonoBehaviour, IPointerEnterHandler, IPoin
         {
             // With hideOnStart off, the image stays as it was set in the scene until the pointer
             // first enters or exits.
-            targetImage.enabled = false;
+            SetImageVisible(false);
         }
     }
 
@@ -45,6 +45,14 @@ public class ButtonHoverImageToggle : MonoBehaviour, IPointerEnterHandler, IPoin
         if (targetImage == null)
         {
             Debug.LogWarning("ButtonHoverImageToggle: Target image is not assigned.", this);
+            return;
+        }
+
+        if (targetImage.gameObject == gameObject)
+        {
+            // This object's own Image takes the pointer's raycasts, so it stays enabled and only
+            // turns clear.
+            targetImage.canvasRenderer.SetAlpha(isVisible ? 1f : 0f);
             return;
         }
 

@@ -187,6 +187,8 @@ public class ConsequenceBossAI : EnemyHybridAI
             observedPlayerHealth = null;
         }
 
+        // Switching the object off stops SummonRoutine, so the summon it began ends here.
+        isSummoning = false;
         base.OnDisable();
     }
 

@@ -40,7 +40,10 @@ public sealed class FinalEncounterTrigger : MonoBehaviour
 
         hasTriggered = true;
         SetArenaBlockers(true);
-        finalEncounterController?.ActivateFromTrigger(other.gameObject);
+        if (finalEncounterController != null)
+        {
+            finalEncounterController.ActivateFromTrigger(other.gameObject);
+        }
     }
 
     private void SetArenaBlockers(bool active)

@@ -192,6 +192,7 @@ public sealed class FinalShadowEncounterController : MonoBehaviour
         {
             fogObject.SetActive(false);
         }
+        HideFinalPotionPrompt();
         // The lock is released before the state change so listeners of Interrupted see a free
         // player.
         ReleasePlayerLockIfNeeded();

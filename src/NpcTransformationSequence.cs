@@ -148,7 +148,16 @@ public sealed class NpcTransformationSequence : MonoBehaviour
         // Colliders are turned off before the root is hidden so nothing touches the ally in its
         // last frame.
         DisableAllyColliders();
-        if (allyRoot != null)
+        if (allyRoot == gameObject)
+        {
+            // This object runs the routine and listens for the boss's death, so it stays active
+            // and only its renderers are hidden.
+            foreach (Renderer renderer in allyRoot.GetComponentsInChildren<Renderer>(true))
+            {
+                renderer.enabled = false;
+            }
+        }
+        else if (allyRoot != null)
         {
             allyRoot.SetActive(false);
         }

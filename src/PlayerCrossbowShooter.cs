@@ -854,6 +854,7 @@ public class PlayerCrossbowShooter : MonoBehaviour
         {
             StopCoroutine(recoilRoutine);
             recoilRoutine = null;
+            recoilPivot.localPosition = recoilStartLocalPosition;
         }
 
         if (shootParameterType == AnimatorControllerParameterType.Bool &&

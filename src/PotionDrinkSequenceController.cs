@@ -34,6 +34,7 @@ public sealed class PotionDrinkSequenceController : MonoBehaviour
 
     private Coroutine failSafeRoutine;
     private bool lockApplied;
+    private bool drinkBoolApplied;
 
     private void Reset()
     {
@@ -109,6 +110,7 @@ public sealed class PotionDrinkSequenceController : MonoBehaviour
         IsDrinking = false;
         StopFailSafe();
         ReleaseLockIfNeeded();
+        ReleaseDrinkBoolIfNeeded();
         SetPotionVisible(false);
         SetWeaponVisible(true);
         onDrinkInterrupted?.Invoke();
@@ -136,8 +138,9 @@ public sealed class PotionDrinkSequenceController : MonoBehaviour
             }
             else if (parameter.type == AnimatorControllerParameterType.Bool)
             {
-                // A bool parameter is set to true and is never set back to false by this class.
+                // A bool parameter is set to true here and back to false when the drink ends.
                 animator.SetBool(drinkTrigger, true);
+                drinkBoolApplied = true;
             }
 
             return;
@@ -161,6 +164,7 @@ public sealed class PotionDrinkSequenceController : MonoBehaviour
         // while it is running. IsDrinking is already false, so nothing is done twice.
         StopFailSafe();
         ReleaseLockIfNeeded();
+        ReleaseDrinkBoolIfNeeded();
         SetPotionVisible(false);
         SetWeaponVisible(true);
         onPotionConsumed?.Invoke();
@@ -228,6 +232,15 @@ public sealed class PotionDrinkSequenceController : MonoBehaviour
 
         playerStoryLock?.PopLock();
         lockApplied = false;
+    }
+
+    private void ReleaseDrinkBoolIfNeeded()
+    {
+        if (!drinkBoolApplied)
+            return;
+
+        animator.SetBool(drinkTrigger, false);
+        drinkBoolApplied = false;
     }
 
     private void SubscribeRelay()

@@ -251,7 +251,7 @@ public class ProjectileBase : MonoBehaviour
         yield return new WaitForSeconds(Mathf.Max(0.01f, lifetime));
 
         // A stuck projectile with destroyOnHit off stays in the scene after its lifetime ends.
-        if (!hasHit || destroyOnHit)
+        if (!hasHit || destroyOnHit || !stickOnHit)
         {
             Destroy(gameObject);
         }

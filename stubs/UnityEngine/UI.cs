@@ -1,4 +1,4 @@
-// Stand-in for Unity: uGUI (Graphic, Image, Text, Selectable, Button, Slider, CanvasScaler, GraphicRaycaster), Canvas, CanvasGroup, Sprite.
+// Stand-in for Unity: uGUI (Graphic, Image, Text, Selectable, Button, Slider, CanvasScaler, GraphicRaycaster), Canvas, CanvasGroup, CanvasRenderer, Sprite.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -29,12 +29,30 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
+
+    /// Keeps the alpha a Graphic is drawn with; nothing is drawn.
+    public class CanvasRenderer : Component
+    {
+        private float alpha = 1f;
+
+        public void SetAlpha(float value)
+        {
+            alpha = value;
+        }
+
+        public float GetAlpha()
+        {
+            return alpha;
+        }
+    }
 }
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
     }

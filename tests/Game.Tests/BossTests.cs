@@ -70,6 +70,26 @@ public class BossTests : EnemyWorld
     }
 
     [Fact]
+    public void HunterSwitchedOffMidSummonFightsAgainOnceBackAndAllowed()
+    {
+        PlayerHealth player = Hero(new Vector3(0f, 0f, 3f));
+        CursedHunterBossAI boss = Enemy<CursedHunterBossAI>(Vector3.zero, health: 200);
+        Engine.Run(1.5f);
+        boss.AllowCombat();
+        Engine.Run(1f);
+        Assert.True(boss.IsSummoning);
+
+        boss.gameObject.SetActive(false);
+        boss.gameObject.SetActive(true);
+        player.Heal(100);
+        Engine.Run(1.5f);
+        boss.AllowCombat();
+        Engine.Run(1f);
+        Assert.False(boss.IsSummoning);
+        Assert.Equal(86, player.CurrentHealth);
+    }
+
+    [Fact]
     public void WitchKeepsHerDistanceAndCastsFireballs()
     {
         PlayerHealth player = Hero(new Vector3(0f, 0f, 10f));

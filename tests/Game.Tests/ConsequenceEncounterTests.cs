@@ -164,6 +164,26 @@ public class ConsequenceEncounterTests : TestWorld
     }
 
     [Fact]
+    public void TransformationOnTheAllyItselfHidesItAndStillRevealsTheBoss()
+    {
+        GameObject eliara = Character<AlliedNpcAI>("Eliara", new Vector3(2f, 0f, 2f), CombatFaction.Player, "Knockdown");
+        MeshRenderer look = eliara.transform.GetChild(0).gameObject.AddComponent<MeshRenderer>();
+        NpcTransformationSequence transformation = eliara.AddComponent<NpcTransformationSequence>();
+        InspectorReset(transformation);
+        Engine.Set(transformation, "enemyRoot", boss);
+        eliara.SetActive(true);
+
+        transformation.BeginTransformation();
+        Until(() => boss.activeSelf);
+        Assert.False(look.enabled);
+        Assert.Equal(new Vector3(2f, 0.2f, 2f), boss.transform.position);
+        // The boss takes up the fight and hits Rowan.
+        HealthComponent rowan = npc.GetComponent<HealthComponent>();
+        Engine.Run(4f);
+        Assert.True(rowan.CurrentHealth < rowan.MaxHealth);
+    }
+
+    [Fact]
     public void PlayerDeathDuringTheIntroInterruptsAndStopsTheDialogue()
     {
         WalkUntil(() => encounter.State == State.IntroDialogue);

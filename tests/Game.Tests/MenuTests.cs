@@ -89,6 +89,15 @@ public class MenuTests : TestWorld
         toggle.OnPointerExit(new PointerEventData(null));
         Assert.False(image.enabled);
 
+        // Its own Image is the button's raycast target: it stays enabled and only turns clear.
+        GameObject plain = new GameObject("Plain Button");
+        Image own = plain.AddComponent<Image>();
+        ButtonHoverImageToggle ownToggle = plain.AddComponent<ButtonHoverImageToggle>();
+        Assert.True(own.enabled);
+        Assert.Equal(0f, own.canvasRenderer.GetAlpha());
+        ownToggle.OnPointerEnter(new PointerEventData(null));
+        Assert.Equal(1f, own.canvasRenderer.GetAlpha());
+
         new GameObject("Bare Button").AddComponent<ButtonHoverImageToggle>();
         Assert.Contains("Warning: ButtonHoverImageToggle: Target image is not assigned.", Logs);
     }

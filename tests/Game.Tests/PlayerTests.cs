@@ -135,13 +135,15 @@ public class PlayerTests : TestWorld
     }
 
     [Fact]
-    public void ArrowUnderAnEnemyTaggedRigIsDestroyedAndOtherFactionsAreNotHurt()
+    public void ArrowKnocksBackAnEnemyTaggedRigIsDestroyedAndOtherFactionsAreNotHurt()
     {
         MainCamera();
-        Player();
+        GameObject player = Player();
+        Engine.Set(Engine.Get<CrossbowStats>(player.GetComponent<PlayerCrossbowShooter>(), "stats"), "knockbackForce", 4f);
         HealthComponent ally = Enemy(new Vector3(0f, 1.1f, 3f));
         Engine.Set(ally, "faction", CombatFaction.Player);
         HealthComponent rig = Enemy(new Vector3(0f, 1.1f, 6f), "Enemy");
+        Rigidbody rigBody = rig.gameObject.AddComponent<Rigidbody>();
         Mouse.current.position.Set(AheadOnScreen);
         Engine.Step();
 
@@ -149,6 +151,7 @@ public class PlayerTests : TestWorld
         Engine.Run(1f);
         Assert.Equal(ally.MaxHealth, ally.CurrentHealth);
         Assert.Equal(rig.MaxHealth - 25, rig.CurrentHealth);
+        Assert.Equal(4f, rigBody.linearVelocity.z, 2);
         Assert.Empty(Arrows());
     }
 
@@ -183,9 +186,11 @@ public class PlayerTests : TestWorld
         GameObject zoneObject = new GameObject("No Shooting Zone");
         zoneObject.SetActive(false);
         zoneObject.AddComponent<SphereCollider>().radius = 1f;
-        InspectorReset(zoneObject.AddComponent<NoShootingZone>());
+        NoShootingZone zone = zoneObject.AddComponent<NoShootingZone>();
+        InspectorReset(zone);
         zoneObject.SetActive(true);
-        Player();
+        GameObject player = Player();
+        Engine.Set(zone, "playerShooter", player.GetComponent<PlayerCrossbowShooter>());
         Mouse.current.position.Set(AheadOnScreen);
         Engine.Step();
 
@@ -193,9 +198,27 @@ public class PlayerTests : TestWorld
         Engine.Run(0.5f);
         Assert.Empty(Arrows());
 
+        // Another body passing through, and a second collider of the player's leaving, keep the zone shut.
+        GameObject passer = new GameObject("Passer");
+        passer.transform.position = new Vector3(0.9f, 0f, 0f);
+        passer.AddComponent<SphereCollider>().radius = 0.3f;
+        GameObject hitbox = new GameObject("Hitbox");
+        hitbox.transform.SetParent(player.transform, false);
+        SphereCollider hitboxCollider = hitbox.AddComponent<SphereCollider>();
+        hitboxCollider.isTrigger = true;
+        Engine.Step();
+        passer.transform.position = new Vector3(5f, 0f, 0f);
+        hitbox.transform.localPosition = new Vector3(0f, 0f, 5f);
+        Engine.Step();
+        Tap(Mouse.current.leftButton);
+        Engine.Run(0.5f);
+        Assert.Empty(Arrows());
+
         Keyboard.current.wKey.Press();
         Engine.Run(1f);
         Keyboard.current.wKey.Release();
+        // Once the player is out, another body coming in does not shut it.
+        passer.transform.position = new Vector3(0.9f, 0f, 0f);
         Tap(Mouse.current.leftButton);
         Engine.Run(0.2f);
         Assert.Single(Arrows());
