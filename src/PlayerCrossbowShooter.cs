@@ -776,8 +776,7 @@ public class PlayerCrossbowShooter : MonoBehaviour
     {
         Vector3 start = recoilStartLocalPosition;
         // Moves the pivot along its parent's local -Z by recoilDistance, then back.
-        Vector3 backward = Vector3.forward;
-        Vector3 target = start - backward * recoilDistance;
+        Vector3 target = start - Vector3.forward * recoilDistance;
 
         yield return MoveRecoilPivot(start, target, recoilOutDuration);
         yield return MoveRecoilPivot(target, start, recoilReturnDuration);
