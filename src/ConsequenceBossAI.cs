@@ -146,7 +146,7 @@ public class ConsequenceBossAI : EnemyHybridAI
         float hitRadius = Mathf.Max(0.1f, bossMeleeHitRadius);
         // Checks all layers and skips triggers; only the first living PlayerHealth found takes the
         // damage.
-        Collider[] hits = Physics.OverlapSphere(hitCenter, hitRadius, ~0, QueryTriggerInteraction.Ignore);
+        Collider[] hits = Physics.OverlapSphere(hitCenter, hitRadius, Physics.AllLayers, QueryTriggerInteraction.Ignore);
         for (int i = 0; i < hits.Length; i++)
         {
             PlayerHealth player = hits[i].GetComponentInParent<PlayerHealth>();
