@@ -34,8 +34,7 @@ public class BeholderAI : EnemyHybridAI
         mediumAttack.range = 2.4f;
         mediumAttack.damage = 12;
         mediumAttack.cooldown = 1.8f;
-        // The damage delay is tied to DestinationTolerance instead of a fixed number of seconds.
-        mediumAttack.damageDelay = DestinationTolerance;
+        mediumAttack.damageDelay = 0.5f;
         mediumAttack.duration = 1.1f;
         mediumAttack.useProjectile = false;
 
@@ -45,7 +44,7 @@ public class BeholderAI : EnemyHybridAI
         farAttack.range = 10f;
         farAttack.damage = 12;
         farAttack.cooldown = 2.5f;
-        farAttack.damageDelay = DestinationTolerance;
+        farAttack.damageDelay = 0.5f;
         farAttack.duration = 1.0f;
         farAttack.useProjectile = true;
         farAttack.projectileCount = 1;
