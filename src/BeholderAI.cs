@@ -148,7 +148,7 @@ public class BeholderAI : EnemyHybridAI
         // Without a spawn point, fires from 1.1 up and 0.4 forward of the body.
         Vector3 origin = projectileSpawnPoint != null
             ? projectileSpawnPoint.position
-            : transform.position + Vector3.up * 1.1f + transform.forward * 0.4f;
+            : transform.position + Vector3.up * TargetAimHeight + transform.forward * 0.4f;
 
         Vector3 baseDirection = GetTargetAimPoint(target) - origin;
         Vector3 launchDirection = baseDirection.sqrMagnitude > 0.0001f ? baseDirection.normalized : spawnTransform.forward;

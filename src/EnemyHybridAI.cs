@@ -15,7 +15,7 @@ public class EnemyHybridAI : EnemyAIBase
     protected const float DestinationTolerance = 0.5f;
 
     /// <summary>Chest height of a standing target, also the fallback height of a shot.</summary>
-    private const float TargetAimHeight = 1.1f;
+    protected const float TargetAimHeight = 1.1f;
 
     /// <summary>Upper bound on waiting for an attack state to end, so a missing exit never stalls.</summary>
     private const float MaxAnimationReleaseWait = 1.5f;
