@@ -5,8 +5,7 @@ public sealed class RowanAllyAI : AlliedNpcAI
     protected override void Reset()
     {
         base.Reset();
-        // Two attack slots are enabled here, close and medium, which appears to be why dual attack
-        // triggers are switched on.
+        // Close and medium slots are both enabled, so dual attack triggers are switched on.
         useDualAttackTriggers = true;
         stoppingDistance = 1.25f;
 
